@@ -1,5 +1,5 @@
 using System.Linq;
-using ALBELOR.Logging;
+using ACL.Logging;
 using Newtonsoft.Json;
 
 namespace GarreMex.Payment.AuthorizeDotNet
