@@ -23,8 +23,14 @@ static class Hosts
     static Hosts()
     {
         Trace.Listeners.Add(Log);
-        Environment.SetEnvironmentVariable("AUTHORIZENET_SANDBOX_URL", "http://127.0.0.1:" + FreePort());
+        var sandbox = Start(Assembly.Load("AuthorizeNetSandbox"), $"ApiLogin={Login}", $"ApiKey={Key}");
+        Environment.SetEnvironmentVariable("AUTHORIZENET_SANDBOX_URL", sandbox.TrimEnd('/'));
     }
+
+    /// <summary>
+    /// The sandbox's daily batch: pending captures settle.
+    /// </summary>
+    public static void Settle() => Http.PostAsync(SandboxUrl + "/settle", new StringContent("")).Result.EnsureSuccessStatusCode();
 
     public static string SandboxUrl => Environment.GetEnvironmentVariable("AUTHORIZENET_SANDBOX_URL")!;
 

@@ -40,7 +40,14 @@ public static class PaymentEngine
             catch (Exception ex)
             {
                 Log.Error(ex, "error serving " + context.Request.Url);
-                Answer(context, 500, ex.Message);
+                try
+                {
+                    Answer(context, 500, ex.Message);
+                }
+                catch (Exception gone)
+                {
+                    Log.Warning("no answer sent: " + gone.Message);
+                }
             }
         }
         return listener;
