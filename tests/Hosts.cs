@@ -42,6 +42,27 @@ static class Hosts
     /// </summary>
     public static string GarreMex => garreMex.Value;
 
+    static readonly Lazy<string> payment = new(() => Start(typeof(Payment.AuthorizeDotNet.Gateway).Assembly,
+        $"ApiLogin={Login}", $"ApiKey={Key}", $"SignatureKey={SignatureKey}", "Sandbox"));
+
+    /// <summary>
+    /// The Payment program's address.
+    /// </summary>
+    public static string Payment => payment.Value;
+
+    /// <summary>
+    /// Starts a payment of amount on the host at listen and pays it on the sandbox's page with a
+    /// card; answers the transaction's id.
+    /// </summary>
+    public static string PayThroughPage(string listen, decimal amount, string cardNumber = "4111111111111111")
+    {
+        var forward = Get(listen + FormattableString.Invariant($"pay?amount={amount}&invoice=INV-{amount}&street=Calle%201&zip=06000")).Headers.Location!;
+        var token = WebUtility.UrlDecode(forward.Query.Split("token=")[1]);
+        var card = new Dictionary<string, string> { ["token"] = token, ["cardNumber"] = cardNumber, ["expirationDate"] = "1230" };
+        var receipt = Http.PostAsync(SandboxUrl + "/payment/payment", new FormUrlEncodedContent(card)).Result.Text();
+        return System.Text.RegularExpressions.Regex.Match(receipt, "id=\"transId\">(\\d+)<").Groups[1].Value;
+    }
+
     public static int FreePort()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);

@@ -45,7 +45,7 @@ namespace Payment.AuthorizeDotNet
         {
             get
             {
-                return _Default ?? (_Default = EtcHandler<Config>.LoadOrCreate("PAYMENT_AUTHORIZE_DOT_NET_CONFIG", Tools.GetFullEtcPath("AuthorizeDotNet"), null));
+                return _Default ?? (_Default = EtcHandler<Config>.LoadOrCreate("PAYMENT_AUTHORIZE_DOT_NET_CONFIG", ACL.ConfigLib.Tools.GetFullEtcPath("AuthorizeDotNet"), null));
             }
             set
             {
