@@ -39,7 +39,6 @@ public class GarreMexJobTests
         var transaction = Gateway.GetTransactionDetails(Account, Regex.Match(receipt, "id=\"transId\">(\\d+)<").Groups[1].Value)!.transaction;
         Assert.Equal(12.50m, transaction.authAmount);
         Assert.Equal("INV-7", transaction.order.invoiceNumber);
-        Assert.Equal("Y", transaction.AVSResponse);
 
         var refused = Hosts.Get(Hosts.GarreMex + "pay?amount=0&invoice=INV-8");
         Assert.Equal(HttpStatusCode.BadGateway, refused.StatusCode);

@@ -25,7 +25,7 @@ class Program
 /// <summary>
 /// One merchant account of the sandbox, answering one request at a time.
 /// </summary>
-class Sandbox(string login, string key)
+class Sandbox(string? login, string? key)
 {
     /// <summary>
     /// A transaction with what the sandbox keeps beside its details.
@@ -41,7 +41,7 @@ class Sandbox(string login, string key)
     /// <summary>
     /// What a hosted payment page token stands for until the page charges it.
     /// </summary>
-    record HostedPage(transactionRequestType Request, string RefId, string ReturnUrl);
+    record HostedPage(transactionRequestType Request, string? ReturnUrl);
 
     readonly Dictionary<string, Kept> transactions = [];
     readonly Dictionary<string, HostedPage> pages = [];
@@ -100,7 +100,7 @@ class Sandbox(string login, string key)
         var request = JObject.Parse(body).Properties().First();
         var common = request.Value.ToObject<ANetApiRequest>()!;
         var auth = common.merchantAuthentication;
-        var answer = auth?.name != login || auth.Item != key
+        var answer = auth == null || auth.name != login || auth.Item != key
             ? Error("E00007", "User authentication failed due to invalid authentication values.")
             : request.Name switch
             {
@@ -137,7 +137,7 @@ class Sandbox(string login, string key)
         var returnOptions = request.hostedPaymentSettings?.FirstOrDefault(s => s.settingName == nameof(settingNameEnum.hostedPaymentReturnOptions));
         var returnUrl = returnOptions == null ? null : (string?)JObject.Parse(returnOptions.settingValue)["url"];
         var token = Convert.ToBase64String(RandomNumberGenerator.GetBytes(48));
-        pages[token] = new HostedPage(request.transactionRequest, request.refId, returnUrl);
+        pages[token] = new HostedPage(request.transactionRequest, returnUrl);
         return Ok(new getHostedPaymentPageResponse { token = token });
     }
 
