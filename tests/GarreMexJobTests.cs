@@ -34,9 +34,7 @@ public class GarreMexJobTests
         Assert.Equal(token.Length, int.Parse(forward.Groups[2].Value));
         Assert.Contains($"value=\"{WebUtility.HtmlEncode(token)}\"", Hosts.Get(pay.Headers.Location.ToString()).Text());
 
-        var card = new Dictionary<string, string> { ["token"] = token, ["cardNumber"] = "4111111111111111", ["expirationDate"] = "1230" };
-        var receipt = Hosts.Http.PostAsync(Hosts.SandboxUrl + "/payment/payment", new FormUrlEncodedContent(card)).Result.Text();
-        var transaction = Gateway.GetTransactionDetails(Account, Regex.Match(receipt, "id=\"transId\">(\\d+)<").Groups[1].Value)!.transaction;
+        var transaction = Gateway.GetTransactionDetails(Account, Hosts.PayOnSandboxPage(token))!.transaction;
         Assert.Equal(12.50m, transaction.authAmount);
         Assert.Equal("INV-7", transaction.order.invoiceNumber);
 

@@ -57,7 +57,14 @@ static class Hosts
     public static string PayThroughPage(string listen, decimal amount, string cardNumber = "4111111111111111")
     {
         var forward = Get(listen + FormattableString.Invariant($"pay?amount={amount}&invoice=INV-{amount}&street=Calle%201&zip=06000")).Headers.Location!;
-        var token = WebUtility.UrlDecode(forward.Query.Split("token=")[1]);
+        return PayOnSandboxPage(WebUtility.UrlDecode(forward.Query.Split("token=")[1]), cardNumber);
+    }
+
+    /// <summary>
+    /// Enters a card on the sandbox's payment page for token; answers the receipt's transaction id.
+    /// </summary>
+    public static string PayOnSandboxPage(string token, string cardNumber = "4111111111111111")
+    {
         var card = new Dictionary<string, string> { ["token"] = token, ["cardNumber"] = cardNumber, ["expirationDate"] = "1230" };
         var receipt = Http.PostAsync(SandboxUrl + "/payment/payment", new FormUrlEncodedContent(card)).Result.Text();
         return System.Text.RegularExpressions.Regex.Match(receipt, "id=\"transId\">(\\d+)<").Groups[1].Value;
