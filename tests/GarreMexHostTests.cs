@@ -41,7 +41,7 @@ public class GarreMexHostTests
         using var program = Process.Start(start)!;
         try
         {
-            Hosts.WaitUntilServing(listen);
+            while (program.StandardOutput.ReadLine() is { } line && !line.Contains("listening on")) { }
             var pay = Hosts.Get(listen + "pay?amount=5");
 
             Assert.Equal(HttpStatusCode.ServiceUnavailable, pay.StatusCode);

@@ -15,7 +15,9 @@ namespace Tests;
 /// </summary>
 static class Hosts
 {
-    public const string Login = "login", Key = "key", SignatureKey = "signature";
+    // Not constants, so that a test reading them starts the sandbox first.
+    public static readonly string Login = "login", Key = "key";
+    public const string SignatureKey = "signature";
 
     public static readonly HttpClient Http = new(new HttpClientHandler { AllowAutoRedirect = false });
     public static readonly LogLines Log = new();
@@ -80,30 +82,15 @@ static class Hosts
     }
 
     /// <summary>
-    /// Runs the program's Main with args and listen= on a thread of its own, and waits until it answers.
+    /// Runs the program's Main with args and listen= on a thread of its own, and waits until it
+    /// logs that it listens: a connection made while HttpListener.Start runs can crash it.
     /// </summary>
     static string Start(Assembly program, params string[] args)
     {
         var listen = $"http://127.0.0.1:{FreePort()}/";
         new Thread(() => program.EntryPoint!.Invoke(null, [args.Append("listen=" + listen).ToArray()])) { IsBackground = true }.Start();
-        WaitUntilServing(listen);
+        Log.WaitFor("listening on " + listen);
         return listen;
-    }
-
-    public static void WaitUntilServing(string url)
-    {
-        for (var tries = 0; ; tries++)
-        {
-            try
-            {
-                using var socket = new TcpClient("127.0.0.1", new Uri(url).Port);
-                return;
-            }
-            catch (SocketException) when (tries < 100)
-            {
-                Thread.Sleep(100);
-            }
-        }
     }
 
     public static HttpResponseMessage Get(string url) => Http.GetAsync(url).Result;
@@ -117,7 +104,7 @@ static class Hosts
     public static HttpResponseMessage Notify(string url, string body, string key = SignatureKey)
     {
         var message = new HttpRequestMessage(HttpMethod.Post, url) { Content = new StringContent(body, Encoding.UTF8, "application/json") };
-        var hash = HMACSHA512.HashData(Encoding.ASCII.GetBytes(key), Encoding.ASCII.GetBytes(body));
+        var hash = HMACSHA512.HashData(Encoding.ASCII.GetBytes(key), Encoding.UTF8.GetBytes(body));
         message.Headers.Add("X-ANET-Signature", "sha512=" + Convert.ToHexString(hash));
         return Http.Send(message);
     }

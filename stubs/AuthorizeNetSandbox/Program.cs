@@ -2,6 +2,7 @@
 // (xml/v1/request.api), the hosted payment page (payment/payment) and the daily settlement batch
 // (settle) on this machine, keeping its transactions in memory. It sends no webhooks.
 // Start: dotnet run --project stubs/AuthorizeNetSandbox -- listen=http://127.0.0.1:5001/ ApiLogin=a ApiKey=b
+using System.Diagnostics;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -17,6 +18,7 @@ class Program
 {
     static void Main(string[] args)
     {
+        Trace.Listeners.Add(new ConsoleTraceListener());
         var arguments = new AppArguments(args);
         new Sandbox(arguments["ApiLogin"], arguments["ApiKey"]).Listen(arguments["listen"] ?? "http://127.0.0.1:5001/");
     }
@@ -52,7 +54,7 @@ class Sandbox(string? login, string? key)
         var listener = new HttpListener();
         listener.Prefixes.Add(prefix);
         listener.Start();
-        Console.WriteLine($"Authorize.Net sandbox stand-in for {login} listening on {prefix}");
+        Trace.WriteLine($"Authorize.Net sandbox stand-in for {login} listening on {prefix}");
         var root = new Uri(prefix).AbsolutePath;
         while (true)
         {
@@ -71,14 +73,14 @@ class Sandbox(string? login, string? key)
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex);
+                Trace.WriteLine(ex);
                 try
                 {
                     Answer(context, 500, "text/plain", ex.Message);
                 }
                 catch (Exception gone)
                 {
-                    Console.WriteLine("no answer sent: " + gone.Message);
+                    Trace.WriteLine("no answer sent: " + gone.Message);
                 }
             }
         }
