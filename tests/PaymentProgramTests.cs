@@ -28,6 +28,8 @@ public class PaymentProgramTests
         Assert.Contains($"action=\"{Hosts.SandboxUrl}/payment/payment\"", Hosts.Get(forward).Text());
 
         Assert.Matches("^[0-9a-f]{32}$", Details(Hosts.PayThroughPage(Hosts.Payment, 8.25m)).order.invoiceNumber);
+
+        Assert.Contains("code:E00013 text:Transaction amount must be greater than 0.", Hosts.Get(Hosts.Payment + "pay?amount=0").Text());
     }
 
     [Fact]

@@ -166,10 +166,9 @@ namespace Payment.AuthorizeDotNet
             else if (response != null)
             {
                 Trace.WriteLine("error:" + message.code + " " + message.text);
+                throw new Exception("code:" + message.code + " text:" + message.text);
             }
 
-            // Only a null response throws; a non-Ok result still returns its token, which may be
-            // null.
             return response.token;
         }
 
@@ -511,12 +510,12 @@ namespace Payment.AuthorizeDotNet
         }
 
         /// <summary>
-        /// HMAC-SHA512 over the ASCII bytes of the raw body, keyed with the signature key.
+        /// HMAC-SHA512 over the UTF-8 bytes of the raw body, keyed with the signature key.
         /// </summary>
         static byte[] GetMessageHash(string message, byte[] keyBytes)
         {
-            ASCIIEncoding encoding = new ASCIIEncoding();
-            var hmac = new HMACSHA512(keyBytes);
+            UTF8Encoding encoding = new UTF8Encoding();
+            using var hmac = new HMACSHA512(keyBytes);
             var messageBytes = encoding.GetBytes(message);
 
             var hashmessage = hmac.ComputeHash(messageBytes);

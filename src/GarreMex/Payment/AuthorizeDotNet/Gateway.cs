@@ -628,11 +628,11 @@ public class Gateway : IGateway, IVoidanceGateway, IRefundGateway
 
     static byte[] GetMessageHash(string message, byte[] keyBytes)
     {
-        // HMAC-SHA512 over the ASCII bytes of the body, keyed with the ASCII bytes of the
+        // HMAC-SHA512 over the UTF-8 bytes of the body, keyed with the ASCII bytes of the
         // configured signature key.
-        var hmac = new HMACSHA512(keyBytes);
-        var ascii = new ASCIIEncoding();
-        var messageBytes = ascii.GetBytes(message);
+        using var hmac = new HMACSHA512(keyBytes);
+        var utf8 = new UTF8Encoding();
+        var messageBytes = utf8.GetBytes(message);
         var hash = hmac.ComputeHash(messageBytes);
         return hash;
     }
