@@ -384,9 +384,8 @@ namespace Payment.AuthorizeDotNet
                     return new RefundFailed($"transaction {originalTransId} was not a credit card transaction - refund not implemented");
                 }
 
-                // Despite its name, this flag is true only while the capture is still pending
-                // settlement, which selects a void.
-                bool settled = false;
+                // True while the capture is still pending settlement, which selects a void.
+                bool pendingSettlement = false;
                 if(origTransDetails.transactionStatus == AuthorizeDotNet.transactionStatusEnum.capturedPendingSettlement.ToString())
                 {
                     // captured but not yet settled, only a full void is possible
@@ -404,11 +403,11 @@ namespace Payment.AuthorizeDotNet
                         return new RefundFailed($"transaction {originalTransId} could not be refunded - partial refund requested for a pending transaction (retry later after settlement or refund fully)");
                     }
 
-                    settled = true;
+                    pendingSettlement = true;
                 }
 
                 AuthorizeDotNet.transactionRequestType transactionRequest;
-                if (settled)
+                if (pendingSettlement)
                 {
                     transactionRequest = new AuthorizeDotNet.transactionRequestType
                     {
@@ -418,11 +417,10 @@ namespace Payment.AuthorizeDotNet
                 }
                 else
                 {
-                    // Inside this branch the flag is always false, so this is always a refund that
-                    // sends the masked card number and expiry from the original.
+                    // A refund sends the masked card number and expiry from the original.
                     transactionRequest = new AuthorizeDotNet.transactionRequestType
                     {
-                        transactionType = settled ? AuthorizeDotNet.transactionTypeEnum.voidTransaction.ToString() : AuthorizeDotNet.transactionTypeEnum.refundTransaction.ToString(),
+                        transactionType = AuthorizeDotNet.transactionTypeEnum.refundTransaction.ToString(),
                         amount = refundAmount,
                         refTransId = originalTransId,
                         payment = new AuthorizeDotNet.paymentType
