@@ -378,8 +378,8 @@ namespace Payment.AuthorizeDotNet
                     return new RefundFailed($"no transaction details found for {originalTransId} - cannot get original transaction details");
                 }
 
-                var paymentType = origTransDetails?.payment?.Item as AuthorizeDotNet.creditCardMaskedType;
-                if(paymentType == null)
+                var creditCard = origTransDetails?.payment?.Item as AuthorizeDotNet.creditCardMaskedType;
+                if(creditCard == null)
                 {
                     return new RefundFailed($"transaction {originalTransId} was not a credit card transaction - refund not implemented");
                 }
@@ -427,8 +427,8 @@ namespace Payment.AuthorizeDotNet
                         { 
                             Item = new AuthorizeDotNet.creditCardType
                             { 
-                                cardNumber = paymentType.cardNumber,
-                                expirationDate = paymentType.expirationDate 
+                                cardNumber = creditCard.cardNumber,
+                                expirationDate = creditCard.expirationDate 
                             } 
                         }
                     };
@@ -484,18 +484,18 @@ namespace Payment.AuthorizeDotNet
         /// </summary>
         public HttpResponse HandleCallback(HttpRequest request)
         {
-            const string headerAHash = "X-ANET-Signature";
+            const string signatureHeader = "X-ANET-Signature";
 
             var token = request[TokenParam];
             if (token != null) 
             {
                 var tokenlen = request[TokenParamLen];
-                var html1 = GetPaymentForm(token, tokenlen);
-                return new HttpResponse(html1);
+                var html = GetPaymentForm(token, tokenlen);
+                return new HttpResponse(html);
             }
 
             var notifyPayload = request.ContentText;
-            var notifySig = request.GetHeaderVal(HttpHeaderFields.PrepareKeyForHeader(headerAHash));
+            var notifySig = request.GetHeaderVal(HttpHeaderFields.PrepareKeyForHeader(signatureHeader));
 
             // The notification is handled on a pool thread so the provider gets "ok" at once,
             // whatever the outcome of verification.
@@ -558,17 +558,17 @@ namespace Payment.AuthorizeDotNet
 
                 Trace.WriteLine(text);
                 WebHookNotification notif = JsonConvert.DeserializeObject<WebHookNotification>(text);
-                var load = notif.payload;
+                var payload = notif.payload;
 
                 var eventType = notif.eventType;
-                var paymentid = load.invoiceNumber;
+                var paymentid = payload.invoiceNumber;
 
-                Trace.WriteLine($"webhook notification {eventType} idpayment:{paymentid} transid:{load.id} amount:{load.authAmount} result:{load.responseCode} avs:{load.avsResponse} code:{load.authCode}");
+                Trace.WriteLine($"webhook notification {eventType} idpayment:{paymentid} transid:{payload.id} amount:{payload.authAmount} result:{payload.responseCode} avs:{payload.avsResponse} code:{payload.authCode}");
 
                 if (eventType == RefundEventType)
                 {
                     // refund notification
-                    HandleRefundNotification(load);
+                    HandleRefundNotification(payload);
                     return;
                 }
 
@@ -578,14 +578,14 @@ namespace Payment.AuthorizeDotNet
                     State = eventType == "net.authorize.payment.authcapture.created" ?
                           TransactionState.Captured : TransactionState.Authorized,
                     Timestamp = DateTimeOffset.UtcNow,
-                    TransactionID = load.id
+                    TransactionID = payload.id
                 };
 
                 try
                 {
                     // Card details are optional; a failed lookup is logged and the transaction is
                     // still reported.
-                    var transDetails = GetTransactionDetails(Config.Default, load.id)?.transaction;
+                    var transDetails = GetTransactionDetails(Config.Default, payload.id)?.transaction;
 
                     if (transDetails?.payment?.Item is AuthorizeDotNet.creditCardMaskedType ccd)
                     {
@@ -594,7 +594,7 @@ namespace Payment.AuthorizeDotNet
                 }
                 catch (Exception ex)
                 {
-                    Trace.WriteLine("cannot get transaction details for transid:" + load.id + ": " + ex.Message);
+                    Trace.WriteLine("cannot get transaction details for transid:" + payload.id + ": " + ex.Message);
                 }
 
                 OnTransaction(info);
