@@ -91,12 +91,11 @@ namespace Payment.AuthorizeDotNet
             // Setting values are sent as JSON text, so each anonymous object is serialized.
             AuthorizeDotNet.settingType GetSetting(AuthorizeDotNet.settingNameEnum key, object value)
             {
-                AuthorizeDotNet.settingType t = new()
+                return new()
                 {
                     settingName = key.ToString(),
                     settingValue = JsonConvert.SerializeObject(value)
                 };
-                return t;
             }
 
             var settings = new[]
@@ -281,14 +280,13 @@ namespace Payment.AuthorizeDotNet
                 expirationDate = "1028"
             };
 
-            var paymentType = creditCard;
             var tranType = capture ? AuthorizeDotNet.transactionTypeEnum.authCaptureTransaction : AuthorizeDotNet.transactionTypeEnum.authOnlyTransaction;
 
             AuthorizeDotNet.transactionRequestType tranRequest = new AuthorizeDotNet.transactionRequestType
             {
                 transactionType = tranType.ToString(),
                 amount = amount,
-                payment = new AuthorizeDotNet.paymentType { Item = paymentType }
+                payment = new AuthorizeDotNet.paymentType { Item = creditCard }
             };
 
             AuthorizeDotNet.createTransactionRequest request = new()

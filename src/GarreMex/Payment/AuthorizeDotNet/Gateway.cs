@@ -205,8 +205,7 @@ public class Gateway : IGateway, IVoidanceGateway, IRefundGateway
 
         // Returns default on a null response or a non-Ok result code, so callers only need a null
         // check; resultMessage is always assigned.
-        TS? response;
-        response = controller.GetApiResponse();
+        var response = controller.GetApiResponse();
         if (response == null)
         {
             // Without a parsed response, the error response is the only source of a code and text;
@@ -534,7 +533,7 @@ public class Gateway : IGateway, IVoidanceGateway, IRefundGateway
                         expirationDate = creditCardResponse.expirationDate
                     }
                 },
-                refTransId = refTransaction.ToString(),
+                refTransId = refTransaction,
                 order = new orderType
                 {
                     description = request.Info.Reason
