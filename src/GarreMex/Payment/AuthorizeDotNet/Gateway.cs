@@ -278,7 +278,7 @@ public class Gateway : IGateway, IVoidanceGateway, IRefundGateway
     public static string? GetPaymentForm(string token, string tpl)
     {
         // A non-numeric tpl skips the length check and goes to the info branch.
-        if(int.TryParse(tpl, out var l) && token.Length != l) Log.Warning($"authorize get payment form error checking tpl:{tpl} <> len:{l} for token:{token}");
+        if(int.TryParse(tpl, out var expectedLength) && token.Length != expectedLength) Log.Warning($"authorize get payment form error checking tpl:{tpl} <> len:{expectedLength} for token:{token}");
         else Log.Info("authorize get payment form tpl:" + tpl+" token:"+token);
         var config = Config.Default;
         var baseUrl = config.Environment.BaseUrl;
@@ -505,7 +505,7 @@ public class Gateway : IGateway, IVoidanceGateway, IRefundGateway
         try
         {
             var amount = request.Info.Amount;
-            // Step 1: Get original transaction details
+            // Get original transaction details
             var results = GetTransactionDetails(config, refTransaction);
             var originalTransaction = results?.transaction;
             if(originalTransaction == null)
@@ -636,7 +636,7 @@ public class Gateway : IGateway, IVoidanceGateway, IRefundGateway
         return hash;
     }
 
-    bool ValidateSignatureKey(string text, string signature)
+    bool ValidateSignature(string text, string signature)
     {
         // Without a configured key every notification is rejected.
         var key = Config.Default.SignatureKey;
@@ -673,7 +673,7 @@ public class Gateway : IGateway, IVoidanceGateway, IRefundGateway
     {
         // Signature is checked on the exact received text before any parsing, so nothing unsigned
         // reaches OnTransaction.
-        if(!ValidateSignatureKey(text, signature)) {
+        if(!ValidateSignature(text, signature)) {
             return;
         }
 
