@@ -19,20 +19,18 @@ namespace Payment.AuthorizeDotNet
 
             var login = argm["ApiLogin"];
 
+            // Without ApiLogin, the configuration from the etc file is used; otherwise one
+            // built from arguments replaces it and is always marked active.
+            if (login != null)
             {
-                // Without ApiLogin, the configuration from the etc file is used; otherwise one
-                // built from arguments replaces it and is always marked active.
-                if (login != null)
+                Config.Default = new Config
                 {
-                    Config.Default = new Config
-                    {
-                        ApiLogin = login,
-                        ApiKey = argm["ApiKey"],
-                        SignatureKey = argm["SignatureKey"],
-                        Sandbox = argm.Exists("Sandbox"),
-                        Active = true
-                    };
-                }
+                    ApiLogin = login,
+                    ApiKey = argm["ApiKey"],
+                    SignatureKey = argm["SignatureKey"],
+                    Sandbox = argm.Exists("Sandbox"),
+                    Active = true
+                };
             }
 
             Engine.TestListen(argm["listen"], new Gateway());
